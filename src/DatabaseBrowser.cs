@@ -94,7 +94,7 @@ namespace ZaldeRix
         /// <summary>
         /// Every newly opened stream starts with the system default encoding.
         /// </summary>
-        public void SetStream(Stream input) { DbStream = input; SetTable((new DatabaseReader(DbStream, Encoding.Default)).Table); }
+        public void SetStream(Stream input) { DbStream = input; SetTable((new DatabaseReader(DbStream, Codec = Encoding.Default)).Table); }
 
         /* Controls
          */
