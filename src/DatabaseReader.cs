@@ -46,11 +46,16 @@ namespace ZaldeRix
             this.DbStream.BaseStream.Seek(0, SeekOrigin.Begin); 
 
             // The whole file is parsed inside the constructor. The window is closed and disposed
-            // only if ReadTable returns normally.
-            this.Table = ReadTable();
-            
-            this.Analyze.Close();
-            this.Analyze.Dispose();
+            // whether ReadTable returns or throws.
+            try
+            {
+                this.Table = ReadTable();
+            }
+            finally
+            {
+                this.Analyze.Close();
+                this.Analyze.Dispose();
+            }
         }
 
         /// <summary>
