@@ -129,7 +129,7 @@ namespace ZaldeRix
         /// </summary>
         public void ExtractAll(string ExtractDirectory)
         {
-            ExtractDirectory += "\\";
+            ExtractDirectory += Path.DirectorySeparatorChar;
             ProgressForm Progress = new ProgressForm();
             Progress.Text = "Extracting...";
             Progress.Show();
@@ -151,7 +151,7 @@ namespace ZaldeRix
                     PackStream.ReadUInt32();
                     string dirName = Path.GetFileName(PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue));
                     Progress.Text = "Extracting... " + dirName;
-                    string fileDir = ExtractDirectory + dirName + "\\";
+                    string fileDir = ExtractDirectory + dirName + Path.DirectorySeparatorChar;
                     Directory.CreateDirectory(fileDir);
                     PackStream.ReadInt32();
                     int count = PackStream.ReadInt32();
@@ -195,8 +195,8 @@ namespace ZaldeRix
         private static bool IsInsideDirectory(string directory, string path)
         {
             string root = Path.GetFullPath(directory);
-            if (!root.EndsWith("\\"))
-                root += "\\";
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                root += Path.DirectorySeparatorChar;
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
     }
