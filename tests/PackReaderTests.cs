@@ -78,11 +78,12 @@ namespace ZaldeRix
             {
                 Archive().ExtractAll(folder);
 
-                Assert.AreEqual("first map", File.ReadAllText(Path.Combine(Path.Combine(folder, "maps"), "map1.txt")));
-                Assert.AreEqual("second map", File.ReadAllText(Path.Combine(Path.Combine(folder, "maps"), "map2.txt")));
-                Assert.AreEqual("RIFF", File.ReadAllText(Path.Combine(Path.Combine(folder, "sound"), "a.wav")));
+                string maps = Path.Combine(folder, "maps"), sound = Path.Combine(folder, "sound");
+                Assert.AreEqual("first map", File.ReadAllText(Path.Combine(maps, "map1.txt")));
+                Assert.AreEqual("second map", File.ReadAllText(Path.Combine(maps, "map2.txt")));
+                Assert.AreEqual(new[] { Path.Combine(sound, "a.wav") }, Directory.GetFiles(sound));
+                Assert.AreEqual("RIFF", File.ReadAllText(Path.Combine(sound, "a.wav")));
                 Assert.IsFalse(File.Exists(Path.Combine(top, "outside.txt")));
-                Assert.AreEqual(new[] { Path.Combine(Path.Combine(folder, "sound"), "a.wav") }, Directory.GetFiles(Path.Combine(folder, "sound")));
             }
             finally
             {
