@@ -177,7 +177,7 @@ namespace ZaldeRix
                                     // minus the two code bytes just read.
                                     MessageBox.Show(columnType.ToString("X2") + "-" + innerType.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 2).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     this.DbStream.Close();
-                                    break;
+                                    return dt;
                             }
                             break;
                         #endregion
@@ -217,6 +217,9 @@ namespace ZaldeRix
                             for (int m = 0; m < r; m++)
                             {
                                 dt.Rows[m][l] = this.ReadTable();
+                                // A nested table that met an unknown type closed the stream, so this
+                                // table stops there too.
+                                if (this.DbStream.BaseStream == null) return dt;
                             }
                             break;
                         #endregion
@@ -255,7 +258,8 @@ namespace ZaldeRix
                                 default:
                                     MessageBox.Show(columnType.ToString("X2") + "-" + byteWidth.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 2).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     this.DbStream.Close();
-                                    break;
+                                    dt.Columns.RemoveAt(l);
+                                    return dt;
                             }
                             break;
                         #endregion
@@ -313,7 +317,8 @@ namespace ZaldeRix
                                             // bytes just read.
                                             MessageBox.Show(columnType.ToString("X2") + "-" + innerArrayType.ToString("X2") + "-" + innerArrayWidth.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 3).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             this.DbStream.Close();
-                                            break;
+                                            dt.Columns.RemoveAt(l);
+                                            return dt;
                                     }
                                     break;
 
@@ -337,7 +342,8 @@ namespace ZaldeRix
                                 default:
                                     MessageBox.Show(columnType.ToString("X2") + "-" + innerArrayType.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 2).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     this.DbStream.Close();
-                                    break;
+                                    dt.Columns.RemoveAt(l);
+                                    return dt;
                             }
                             break;
                         #endregion
@@ -408,7 +414,7 @@ namespace ZaldeRix
                                 default:
                                     MessageBox.Show(columnType.ToString("X2") + "-" + innerType.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 2).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     this.DbStream.Close();
-                                    break;
+                                    return dt;
                             }
                             break;
                         #endregion
@@ -491,7 +497,7 @@ namespace ZaldeRix
                                 default:
                                     MessageBox.Show(columnType.ToString("X2") + "-" + innerType.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 2).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     this.DbStream.Close();
-                                    break;
+                                    return dt;
                             }
                             break;
                         #endregion
@@ -521,7 +527,7 @@ namespace ZaldeRix
                         default:
                             MessageBox.Show(columnType.ToString("X2") + " on " + (this.DbStream.BaseStream.Position - 1).ToString("X8"), "UnknownColumnType", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             this.DbStream.Close();
-                            break;
+                            return dt;
                     }
 
                     // The percentage is bytes consumed over the file length. The multiplication is

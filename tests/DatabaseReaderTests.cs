@@ -155,6 +155,37 @@ namespace ZaldeRix
         }
 
         [Test]
+        public void UnknownColumnTypeStopsTheReadAtEveryLevel()
+        {
+            // The message box is modal; a timer on this thread closes it and counts it.
+            int messages = 0;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (form.Text == "UnknownColumnType") { form.Close(); messages++; break; }
+            };
+            timer.Start();
+            DataTable table = Read(w =>
+            {
+                w.Write(3); w.Write(2);
+                w.Write(new byte[] { 0x02, 0x01, 0x02, 0x03 });
+                w.Write(1); w.Write(1); w.Write(new byte[] { 0x06, 0x09 });
+                w.Write(1); w.Write(1); w.Write(new byte[] { 0x02, 0x2A });
+                w.Write(new byte[] { 0x02, 0x07, 0x08 });
+            });
+            timer.Dispose();
+
+            Assert.AreEqual(1, messages);
+            Assert.AreEqual(new object[] { 1, 2 }, new[] { table.Rows[0][0], table.Rows[1][0] });
+            Assert.AreEqual(0, ((DataTable)table.Rows[0][1]).Columns.Count);
+            Assert.AreEqual(new[] { 2, 2 }, new[] { table.Rows.Count, table.Columns.Count });
+            Assert.AreEqual(DBNull.Value, table.Rows[1][1]);
+            foreach (Form form in Application.OpenForms)
+                Assert.IsNotInstanceOf<ProgressForm>(form);
+        }
+
+        [Test]
         public void RowCountBeyondTheDataIsRejectedAndItsProgressWindowClosed()
         {
             InvalidDataException error = Assert.Throws<InvalidDataException>(() => Read(w => { w.Write(1); w.Write(1000); w.Write((short)0); }));
