@@ -95,33 +95,40 @@ namespace ZaldeRix
         {
             ProgressForm Progress = new ProgressForm();
             Progress.Show();
-            Progress.Progress.Value = 0;
-            PackStream.BaseStream.Seek(offset, SeekOrigin.Begin);
-            Progress.Text = PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue) + " - decompressing...";
-            long infl = PackStream.ReadUInt32();
-            Progress.Progress.Maximum = (int)infl;
-            long defl = PackStream.ReadUInt32();
-            PackStream.ReadUInt32();
-            // The two bytes skipped here are counted in the compressed length, hence defl - 2
-            // below, since DeflateStream reads raw deflate data only.
-            PackStream.ReadBytes(2);
-            MemoryStream Data = new MemoryStream((int)infl);
-            DeflateStream PackChunk = new DeflateStream(new MemoryStream(PackStream.ReadBytes((int)defl - 2)), CompressionMode.Decompress);
-            // Reads exactly infl bytes; a short stream returns -1 per ReadByte, which casts to
-            // 255.
-            for (long index = 0; index < infl; index++)
+            // The window is closed and disposed whether the file inflates or throws.
+            try
             {
-                Data.WriteByte((byte)PackChunk.ReadByte());
-                // The bar updates every 512 bytes to keep UI work small.
-                if (index % 512 == 0)
-                    Progress.Progress.Value = (int)index + 1;
+                Progress.Progress.Value = 0;
+                PackStream.BaseStream.Seek(offset, SeekOrigin.Begin);
+                Progress.Text = PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue) + " - decompressing...";
+                long infl = PackStream.ReadUInt32();
+                Progress.Progress.Maximum = (int)infl;
+                long defl = PackStream.ReadUInt32();
+                PackStream.ReadUInt32();
+                // The two bytes skipped here are counted in the compressed length, hence defl - 2
+                // below, since DeflateStream reads raw deflate data only.
+                PackStream.ReadBytes(2);
+                MemoryStream Data = new MemoryStream((int)infl);
+                DeflateStream PackChunk = new DeflateStream(new MemoryStream(PackStream.ReadBytes((int)defl - 2)), CompressionMode.Decompress);
+                // Reads exactly infl bytes; a short stream returns -1 per ReadByte, which casts to
+                // 255.
+                for (long index = 0; index < infl; index++)
+                {
+                    Data.WriteByte((byte)PackChunk.ReadByte());
+                    // The bar updates every 512 bytes to keep UI work small.
+                    if (index % 512 == 0)
+                        Progress.Progress.Value = (int)index + 1;
+                }
+                PackChunk.Close();
+                PackChunk.Dispose();
+                Progress.Progress.Value = (int)infl;
+                return Data;
             }
-            PackChunk.Close();
-            PackChunk.Dispose();
-            Progress.Progress.Value = (int)infl;
-            Progress.Close();
-            Progress.Dispose();
-            return Data;
+            finally
+            {
+                Progress.Close();
+                Progress.Dispose();
+            }
         }
         /// <summary>
         /// Walks the whole archive again from its header, writing each file under a folder named
@@ -133,60 +140,73 @@ namespace ZaldeRix
             ProgressForm Progress = new ProgressForm();
             Progress.Text = "Extracting...";
             Progress.Show();
-            Progress.Progress.Value = 0;
-            Progress.Progress.Maximum = (int)PackStream.BaseStream.Length;
-
-            PackStream.BaseStream.Seek(0, SeekOrigin.Begin);
-            if (PackStream.ReadStringEX(10) == "D2PACKFILE")
+            // The window is closed and disposed whether the archive extracts or throws.
+            try
             {
-                PackStream.ReadInt32();
-                XorValue = PackStream.ReadByte();
-                PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
-                PackDirectoryDir = PackStream.ReadInt32();
-                PackDirectoryFile = PackStream.ReadInt32();
+                Progress.Progress.Value = 0;
+                Progress.Progress.Maximum = (int)PackStream.BaseStream.Length;
 
-                for (int dirt = 0; dirt < PackDirectoryDir; dirt++)
+                PackStream.BaseStream.Seek(0, SeekOrigin.Begin);
+                if (PackStream.ReadStringEX(10) == "D2PACKFILE")
                 {
-                    PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
-                    PackStream.ReadUInt32();
-                    string dirName = Path.GetFileName(PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue));
-                    Progress.Text = "Extracting... " + dirName;
-                    string fileDir = ExtractDirectory + dirName + Path.DirectorySeparatorChar;
-                    Directory.CreateDirectory(fileDir);
                     PackStream.ReadInt32();
-                    int count = PackStream.ReadInt32();
-                    for (int file = 0; file < count; file++)
+                    XorValue = PackStream.ReadByte();
+                    PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
+                    PackDirectoryDir = PackStream.ReadInt32();
+                    PackDirectoryFile = PackStream.ReadInt32();
+
+                    for (int dirt = 0; dirt < PackDirectoryDir; dirt++)
                     {
-                        string fileName = fileDir + PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
-                        long infl = PackStream.ReadUInt32();
-                        long dfl = PackStream.ReadUInt32();
+                        PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
                         PackStream.ReadUInt32();
-                        PackStream.ReadBytes(2);
-                        // The compressed data is read before the path check so a skipped entry
-                        // still leaves the stream on the next entry.
-                        byte[] compressed = PackStream.ReadBytes((int)dfl - 2);
-
-                        // Entries whose names resolve outside the target folder are skipped.
-                        if (!IsInsideDirectory(ExtractDirectory, fileName))
+                        string dirName = Path.GetFileName(PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue));
+                        Progress.Text = "Extracting... " + dirName;
+                        string fileDir = ExtractDirectory + dirName + Path.DirectorySeparatorChar;
+                        Directory.CreateDirectory(fileDir);
+                        PackStream.ReadInt32();
+                        int count = PackStream.ReadInt32();
+                        for (int file = 0; file < count; file++)
                         {
-                            Progress.Progress.Value = (int)PackStream.BaseStream.Position;
-                            continue;
-                        }
+                            string fileName = fileDir + PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
+                            long infl = PackStream.ReadUInt32();
+                            long dfl = PackStream.ReadUInt32();
+                            PackStream.ReadUInt32();
+                            PackStream.ReadBytes(2);
+                            // The compressed data is read before the path check so a skipped entry
+                            // still leaves the stream on the next entry.
+                            byte[] compressed = PackStream.ReadBytes((int)dfl - 2);
 
-                        BinaryWriter PackChunk = new BinaryWriter(File.Create(fileName, (int)infl));
-                        DeflateStream Data = new DeflateStream(new MemoryStream(compressed), CompressionMode.Decompress);
-                        for (long index = 0; index < infl; index++)
-                            PackChunk.Write((byte)Data.ReadByte());
-                            
-                        Data.Close();
-                        Data.Dispose();
-                        PackChunk.Close();
-                        Progress.Progress.Value = (int)PackStream.BaseStream.Position;
+                            // Entries whose names resolve outside the target folder are skipped.
+                            if (!IsInsideDirectory(ExtractDirectory, fileName))
+                            {
+                                Progress.Progress.Value = (int)PackStream.BaseStream.Position;
+                                continue;
+                            }
+
+                            BinaryWriter PackChunk = new BinaryWriter(File.Create(fileName, (int)infl));
+                            DeflateStream Data = new DeflateStream(new MemoryStream(compressed), CompressionMode.Decompress);
+                            // Both are closed when corrupt deflate data makes ReadByte throw, too.
+                            try
+                            {
+                                for (long index = 0; index < infl; index++)
+                                    PackChunk.Write((byte)Data.ReadByte());
+                            }
+                            finally
+                            {
+                                Data.Close();
+                                Data.Dispose();
+                                PackChunk.Close();
+                            }
+                            Progress.Progress.Value = (int)PackStream.BaseStream.Position;
+                        }
                     }
                 }
             }
-            Progress.Close();
-            Progress.Dispose();
+            finally
+            {
+                Progress.Close();
+                Progress.Dispose();
+            }
         }
         /// <summary>
         /// The trailing separator stops a sibling folder sharing the prefix, such as "out2" for
