@@ -92,9 +92,10 @@ namespace ZaldeRix
         /// </summary>
         public void SetEncoding(Encoding encoding) { if (DbStream != null) { SetTable((new DatabaseReader(DbStream, encoding)).Table); CodecName.Text = (Codec = encoding).EncodingName; } }
         /// <summary>
-        /// Every newly opened stream starts with the system default encoding.
+        /// Every newly opened stream starts with the system default encoding. The stream it
+        /// replaces is closed.
         /// </summary>
-        public void SetStream(Stream input) { DbStream = input; SetTable((new DatabaseReader(DbStream, Codec = Encoding.Default)).Table); }
+        public void SetStream(Stream input) { if (DbStream != null && DbStream != input) DbStream.Dispose(); DbStream = input; SetTable((new DatabaseReader(DbStream, Codec = Encoding.Default)).Table); }
 
         /* Controls
          */
@@ -149,6 +150,8 @@ namespace ZaldeRix
         {
             if (disposing && (components != null))
                 components.Dispose();
+            if (disposing && (DbStream != null))
+                DbStream.Dispose();
             base.Dispose(disposing);
         }
         private void InitializeComponent()
