@@ -33,22 +33,22 @@ namespace ZaldeRix
             this.Analyze.Text ="Analyzing... 0%";
             this.Analyze.Show();
 
-            this.Analyze.Progress.Value = 0;
-            // Progress is counted in bytes of the input, so Maximum is the stream length. The
-            // checked cast throws OverflowException for a stream longer than int.MaxValue instead
-            // of wrapping to a negative maximum.
-            this.Analyze.Progress.Maximum = checked((int)input.Length);
-            
-            this.DbStream = new BinaryReaderEX(input, encoding);
-
-            // Reading always starts at offset 0, wherever the caller left the stream, so the
-            // stream must support seeking.
-            this.DbStream.BaseStream.Seek(0, SeekOrigin.Begin); 
-
-            // The whole file is parsed inside the constructor. The window is closed and disposed
-            // whether ReadTable returns or throws.
+            // The window is closed and disposed whether the constructor returns or throws.
             try
             {
+                this.Analyze.Progress.Value = 0;
+                // Progress is counted in bytes of the input, so Maximum is the stream length. The
+                // checked cast throws OverflowException for a stream longer than int.MaxValue instead
+                // of wrapping to a negative maximum.
+                this.Analyze.Progress.Maximum = checked((int)input.Length);
+            
+                this.DbStream = new BinaryReaderEX(input, encoding);
+
+                // Reading always starts at offset 0, wherever the caller left the stream, so the
+                // stream must support seeking.
+                this.DbStream.BaseStream.Seek(0, SeekOrigin.Begin); 
+
+                // The whole file is parsed inside the constructor.
                 this.Table = ReadTable();
             }
             finally
