@@ -14,11 +14,11 @@ namespace ZaldeRix
             string[] results = new string[(value as Array).Length];
             IEnumerator enumerator = (value as Array).GetEnumerator();
             int index = 0;
-            // Stops at the first null element; the slots after it stay null and join as empty
-            // text.
-            while (enumerator.MoveNext() && enumerator.Current != null)
+            // A null element stays null and joins as empty text; the elements after it are shown.
+            while (enumerator.MoveNext())
             {
-                results[index] = enumerator.Current.ToString();
+                if (enumerator.Current != null)
+                    results[index] = enumerator.Current.ToString();
                 index++;
             }
 
