@@ -56,9 +56,9 @@ namespace ZaldeRix
                     long offset = PackStream.BaseStream.Position;
                     string name = Path.GetFileName(PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue));
                     PackStream.ReadInt32();
-                    int cnt = PackStream.ReadInt32();
-                    TreeNode[] detail = new TreeNode[cnt];
-                    for (int file = 0; file < cnt; file++)
+                    int count = PackStream.ReadInt32();
+                    TreeNode[] detail = new TreeNode[count];
+                    for (int file = 0; file < count; file++)
                     {
                         // Each file node's Tag is the offset of its name length field, which
                         // ReadFile expects.
@@ -155,7 +155,7 @@ namespace ZaldeRix
                     PackDirectoryDir = PackStream.ReadInt32();
                     PackDirectoryFile = PackStream.ReadInt32();
 
-                    for (int dirt = 0; dirt < PackDirectoryDir; dirt++)
+                    for (int dir = 0; dir < PackDirectoryDir; dir++)
                     {
                         PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
                         PackStream.ReadUInt32();
@@ -169,12 +169,12 @@ namespace ZaldeRix
                         {
                             string fileName = fileDir + PackStream.ReadStringXor(PackStream.ReadInt32(), XorValue);
                             long infl = PackStream.ReadUInt32();
-                            long dfl = PackStream.ReadUInt32();
+                            long defl = PackStream.ReadUInt32();
                             PackStream.ReadUInt32();
                             PackStream.ReadBytes(2);
                             // The compressed data is read before the path check so a skipped entry
                             // still leaves the stream on the next entry.
-                            byte[] compressed = PackStream.ReadBytes((int)dfl - 2);
+                            byte[] compressed = PackStream.ReadBytes((int)defl - 2);
 
                             // Entries whose names resolve outside the target folder are skipped.
                             if (!IsInsideDirectory(ExtractDirectory, fileName))
