@@ -183,19 +183,19 @@ namespace ZaldeRix
                                 continue;
                             }
 
-                            BinaryWriter PackChunk = new BinaryWriter(File.Create(fileName, (int)infl));
-                            DeflateStream Data = new DeflateStream(new MemoryStream(compressed), CompressionMode.Decompress);
+                            BinaryWriter Data = new BinaryWriter(File.Create(fileName, (int)infl));
+                            DeflateStream PackChunk = new DeflateStream(new MemoryStream(compressed), CompressionMode.Decompress);
                             // Both are closed when corrupt deflate data makes ReadByte throw, too.
                             try
                             {
                                 for (long index = 0; index < infl; index++)
-                                    PackChunk.Write((byte)Data.ReadByte());
+                                    Data.Write((byte)PackChunk.ReadByte());
                             }
                             finally
                             {
-                                Data.Close();
-                                Data.Dispose();
                                 PackChunk.Close();
+                                PackChunk.Dispose();
+                                Data.Close();
                             }
                             Progress.Progress.Value = (int)PackStream.BaseStream.Position;
                         }
