@@ -15,9 +15,9 @@ namespace ZaldeRix
         protected override object GetFormattedValue(Object value, int rowIndex, ref DataGridViewCellStyle cellStyle, TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
         {
             
-            bool[] bytes = value as bool[];
+            bool[] flags = value as bool[];
             if (bitConverter == null) { bitConverter = new Converter<bool, string>(BitToString); }
-            string[] results = Array.ConvertAll<bool, string>(bytes, bitConverter);
+            string[] results = Array.ConvertAll<bool, string>(flags, bitConverter);
             // Reversed so index 0 is the rightmost digit; {true,false,false} shows as "001".
             Array.Reverse(results);
 
